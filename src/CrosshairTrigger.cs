@@ -18,7 +18,7 @@ public class CrosshairTrigger : MonoBehaviour
             {
                 t.AddListenerDestroyed(OnObjectRemoved);
                 items.Add(other.attachedRigidbody.transform);
-                // Sorted nearest first, so GetTarget's last element is the farthest body.
+                // Sorted nearest first, so GetTarget's first element is the nearest body.
                 items.Sort(new DistanceComparer(transform.position));
             }
         }
@@ -51,7 +51,7 @@ public class CrosshairTrigger : MonoBehaviour
     {
         if(items.Count > 0)
         {
-            return items[items.Count - 1];
+            return items[0];
         }
 
         return null;

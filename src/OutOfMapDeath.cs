@@ -18,12 +18,12 @@ public class OutOfMapDeath : MonoBehaviour {
 
         if (hitable != null && !hitable.IsDead) {
             // This oversized damage is meant to kill any target in one hit.
-            hitable.Hit(100000, Vector3.zero);
+            hitable.Hit(100000, Vector3.zero, false);
 
             // A car the player is driving also kills the player, because the player is not in the
             // car's collider hierarchy.
             if (hitable is CarController && (hitable as CarController).IsPlayerControlling) {
-                FindObjectOfType<PlayerController>().Hit(1000, Vector3.zero);
+                FindObjectOfType<PlayerController>().Hit(1000, Vector3.zero, false);
             }
         }
     }

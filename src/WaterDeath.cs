@@ -16,10 +16,10 @@ public class WaterDeath : MonoBehaviour {
 
 		if (hitable != null && !hitable.IsDead) {
 			// The huge damage value is there to guarantee death regardless of health.
-			hitable.Hit(100000, Vector3.zero);
+			hitable.Hit(100000, Vector3.zero, false);
 
  			if (hitable is CarController && (hitable as CarController).IsPlayerControlling) {
-				FindObjectOfType<PlayerController>().Hit(1000, Vector3.zero);
+				FindObjectOfType<PlayerController>().Hit(1000, Vector3.zero, false);
 			}
 		}
 	}

@@ -161,7 +161,6 @@ namespace Managers
             UiManager.Instance.ShowWinPanel(true);
 
             GameManager.Instance.SetPause(true);
-            GameManager.Money += Reward;
 
             UiManager.Instance.UpdateInfoPanel();
             UiManager.Instance.MoneyChangeAnim();
