@@ -271,7 +271,6 @@ namespace Example
         {
             public GameObject shopButton, shopPanel, slots, weaponPanel, newMission, loseRestart, pauseButton, resume, closeWin, closeShop, mapButton, closeMap, accept, cancel, loadingPanel;
             public Transform slotsParent;
-            public Sprite[] icons;
         }
 
         Hud MakeHud()
