@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine, UnityEngine.AI): axis-aligned box, sphere and
-// upright capsule colliders, Rigidbody moved on each fixed step (gravity, velocity, pushed out of
+// upright capsule colliders (their centres turn with the object), Rigidbody moved on each fixed step (gravity, velocity, pushed out of
 // solid colliders), trigger messages, ray, sphere and overlap queries, and the navigation
 // stand-in (NavMesh.SamplePosition on the tops of solid colliders, NavMeshAgent walking straight).
 using System;
@@ -283,14 +283,22 @@ namespace UnityEngine
     {
         public Vector3 center;
         public Vector3 size = Vector3.one;
-        internal override Shape WorldShape { get { return Shape.Box(transform.position + center, size); } }
+        /// <summary>The centre turns with the object; the box stays axis-aligned, grown to hold its turned footprint.</summary>
+        internal override Shape WorldShape
+        {
+            get
+            {
+                float yaw = transform.eulerAngles.y * Mathf.Deg2Rad, c = Math.Abs((float)Math.Cos(yaw)), s = Math.Abs((float)Math.Sin(yaw));
+                return Shape.Box(transform.TransformPoint(center), new Vector3(c * size.x + s * size.z, size.y, s * size.x + c * size.z));
+            }
+        }
     }
 
     public class SphereCollider : Collider
     {
         public Vector3 center;
         public float radius = 0.5f;
-        internal override Shape WorldShape { get { return Shape.Capsule(transform.position + center, 0, radius); } }
+        internal override Shape WorldShape { get { return Shape.Capsule(transform.TransformPoint(center), 0, radius); } }
     }
 
     /// <summary>Always upright.</summary>
@@ -301,7 +309,7 @@ namespace UnityEngine
         public float height = 2;
         internal override Shape WorldShape
         {
-            get { return Shape.Capsule(transform.position + center, Math.Max(0, height / 2 - radius), radius); }
+            get { return Shape.Capsule(transform.TransformPoint(center), Math.Max(0, height / 2 - radius), radius); }
         }
     }
 
