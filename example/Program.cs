@@ -23,6 +23,7 @@ namespace Example
             {
                 Run(line);
             }
+            Application.Quit();
         }
 
         /// <summary>Registers the scenes and opens Menu.</summary>
@@ -111,6 +112,7 @@ namespace Example
                     player.CurrentState, p.x, p.y, p.z, player.Health, player.HealthMax, player.CurrentWeaponIdx, GameManager.Money, Time.timeScale);
                 sb.AppendFormat("cars {0}, pedestrians {1}, trucks {2}, soldiers {3}, helicopters {4}\n",
                     Count<CarController>(), Count<HumanController>(), Count<MilitaryTruckController>(), Count<SoldierController>(), Count<HelicopterController>());
+                sb.AppendFormat("hit marks {0}\n", UnityEngine.Object.FindObjectsOfType<Transform>().Count(t => t.name == "HitMark"));
             }
             return sb.ToString();
         }

@@ -15,6 +15,12 @@ namespace UnityEngine
         public static int frameCount { get { return FrameLoop.frameCount; } }
     }
 
+    public static class Application
+    {
+        /// <summary>Closes the game: every object goes, with OnDisable and OnDestroy, as the player does on quitting.</summary>
+        public static void Quit() { FrameLoop.UnloadScene(true); }
+    }
+
     /// <summary>
     /// The engine's player loop, run by the host. A frame is 1/60 s of game time times
     /// Time.timeScale: pending Starts; the fixed steps that game time has accrued (FixedUpdate,
@@ -196,12 +202,12 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys every object that DontDestroyOnLoad does not keep, with their OnDisable and OnDestroy.</summary>
-        internal static void UnloadScene()
+        /// <summary>Destroys every object that DontDestroyOnLoad does not keep (all of them when quitting), with their OnDisable and OnDestroy.</summary>
+        internal static void UnloadScene(bool quit = false)
         {
             foreach (var go in GameObject.all.ToArray())
             {
-                if (!go.destroyed && go.transform.parent == null && !go.keptOnLoad)
+                if (!go.destroyed && go.transform.parent == null && (quit || !go.keptOnLoad))
                 {
                     Lifecycle.DestroyNow(go);
                 }
