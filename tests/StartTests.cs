@@ -23,6 +23,7 @@ namespace Game.Tests
             Assert.Contains("sound Game", game);
             Assert.Equal(1, Time.timeScale);
             Assert.True(World.Shown("WalkingPanel"));
+            Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.CompareTag("Location"));
             Assert.Equal(GameManager.Money.ToString(), World.Text("Money"));
 
             SceneManager.LoadScene("Menu");
