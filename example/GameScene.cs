@@ -259,7 +259,7 @@ namespace Example
                 .With("maxSpeed", 6f).With("jetpackSpeed", 15f).With("minX", -30f).With("maxX", 40f)
                 .With("ropeHeroObject", body).With("jetpackGameObject", jetpack)
                 .With("jetpackLayerMask", SolidMask & ~Mask("Player")).With("landAltitude", 5f)
-                .With("jumpForce", 5f).With("ropeHandTransform", ropeHand.transform)
+                .With("jumpForce", 5f).With("groundCheckDistance", 0.8f).With("ropeHandTransform", ropeHand.transform)
                 .With("ropeLayerMask", SolidMask & ~Mask("Player")).With("ropeHitEffectPrefab", e.ropeHit)
                 .With("isCaptureCarWithRope", true).With("crosshairTrigger", crosshairTrigger)
                 .With("weapons", weapons).With("shootLayerMask", SolidMask & ~Mask("Player"))

@@ -107,8 +107,9 @@ namespace Example
             if (player != null)
             {
                 var p = player.transform.position;
-                sb.AppendFormat(Inv, "hero: {0} at ({1:0.0}, {2:0.0}, {3:0.0}) health {4}/{5} weapon {6} money {7} time scale {8}\n",
-                    player.CurrentState, p.x, p.y, p.z, player.Health, player.HealthMax, player.CurrentWeaponIdx, GameManager.Money, Time.timeScale);
+                sb.AppendFormat(Inv, "hero: {0} at ({1:0.0}, {2:0.0}, {3:0.0}) health {4}/{5} weapon {6} money {7} time scale {8} heading {9:0} pitch {10:0}\n",
+                    player.CurrentState, p.x, p.y, p.z, player.Health, player.HealthMax, player.CurrentWeaponIdx, GameManager.Money, Time.timeScale,
+                    player.transform.eulerAngles.y, Camera.main == null ? 0 : Mathf.DeltaAngle(0, Camera.main.transform.eulerAngles.x));
                 sb.AppendFormat("cars {0}, pedestrians {1}, trucks {2}, soldiers {3}, helicopters {4}\n",
                     Count<CarController>(), Count<HumanController>(), Count<MilitaryTruckController>(), Count<SoldierController>(), Count<HelicopterController>());
             }
