@@ -216,7 +216,7 @@ namespace Example
             heroAnimator.AddClip("Death", 1.5f).AddEvent(1.5f, "OnAnimationRecover");
             hero.AddComponent<LineRenderer>();
 
-            var body = Obj("Body", hero.transform);
+            var body = Obj("Body", hero.transform).Layer("Player");
             var capsule = body.AddComponent<CapsuleCollider>().With("radius", 0.4f).With("height", 2f);
             var jetpack = Hidden("Jetpack", hero.transform, new Vector3(0, 0.3f, -0.4f));
             var ropeHand = Obj("RopeHand", hero.transform, new Vector3(0.3f, 0.5f, 0.3f));
@@ -259,7 +259,7 @@ namespace Example
                 .With("maxSpeed", 6f).With("jetpackSpeed", 15f).With("minX", -30f).With("maxX", 40f)
                 .With("ropeHeroObject", body).With("jetpackGameObject", jetpack)
                 .With("jetpackLayerMask", SolidMask & ~Mask("Player")).With("landAltitude", 5f)
-                .With("jumpForce", 5f).With("groundCheckDistance", 0.8f).With("ropeHandTransform", ropeHand.transform)
+                .With("jumpForce", 5f).With("groundCheckDistance", 0.8f).With("kickImpulse", 5f).With("ropeHandTransform", ropeHand.transform)
                 .With("ropeLayerMask", SolidMask & ~Mask("Player")).With("ropeHitEffectPrefab", e.ropeHit)
                 .With("isCaptureCarWithRope", true).With("crosshairTrigger", crosshairTrigger)
                 .With("weapons", weapons).With("shootLayerMask", SolidMask & ~Mask("Player"))
