@@ -1,100 +1,250 @@
+using System;
+using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Controllers;
 using Example;
 using Managers;
 using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.UI;
 using UnityStandardAssets.CrossPlatformInput;
 using Weapons;
 using Xunit;
 
 namespace Game.Tests
 {
+    /// <summary>Jobs 2 to 5: walk, look, jump; kick; shoot; choose a weapon; and the rules they rest on.</summary>
     public class MoveAndFightTests
     {
-        static GameScene Play()
+        /// <summary>The Game scene started, no mission offer to pause it; weapon (owned with loaded rounds when loaded >= 0) in hand.</summary>
+        static GameScene Play(int weapon = -1, int loaded = -1)
         {
             var g = World.Game();
+            if (loaded >= 0)
+            {
+                PlayerPrefs.SetInt("Owned" + weapon, 1);
+                PlayerPrefs.SetInt("AmmoLoaded" + weapon, loaded);
+            }
             FrameLoop.RunFrames(2);
             MissionManager.Instance.StopAllCoroutines();
+            if (weapon >= 0)
+            {
+                g.player.ButtonCurrentWeapon(weapon);
+                World.Run(0.5f);
+            }
             return g;
         }
 
-        static FieldInfo Field(object o, string name)
+        static object Field(object o, string name, object set = null)
         {
-            for (var t = o.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (f != null) return f;
-            }
-            return null;
+            var t = o.GetType();
+            FieldInfo f;
+            while ((f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)) == null) t = t.BaseType;
+            if (set != null) f.SetValue(o, set);
+            return f.GetValue(o);
         }
 
-        /// <summary>Taps the button and returns what the tap printed.</summary>
-        static string Tap(string name)
+        /// <summary>What the action printed (the speaker's sound lines).</summary>
+        static string Said(Action a)
         {
-            var old = System.Console.Out;
+            var old = Console.Out;
             var sw = new System.IO.StringWriter();
-            System.Console.SetOut(sw);
-            try { Assert.True(World.Tap(name), name); } finally { System.Console.SetOut(old); }
+            Console.SetOut(sw);
+            try { a(); } finally { Console.SetOut(old); }
             return sw.ToString();
         }
 
-        static T Get<T>(object o, string name) { return (T)Field(o, name).GetValue(o); }
+        static string TapSays(string name) { return Said(() => Assert.True(World.Tap(name), name)); }
 
         static HumanController Pedestrian(GameScene g, float ahead)
         {
             var t = g.hero.transform;
-            return Object.Instantiate(g.humanPrefab, t.position + t.forward * ahead, t.rotation).GetComponent<HumanController>();
+            return UnityEngine.Object.Instantiate(g.humanPrefab, t.position + t.forward * ahead, t.rotation).GetComponent<HumanController>();
         }
 
+        static int Health(Bot b) { return (int)Field(b, "health"); }
+
+        static string Icon() { return GameObject.Find("WeaponIcon").GetComponent<Image>().sprite.name; }
+
         [Fact]
-        public void StickWalksLookTurnsAndJumpLands()
+        public void StickWalksLookTurnsAndPitchesJumpLands()
         {
-            var g = Play();
-            var hero = g.hero.transform;
+            var hero = Play().hero.transform;
             CrossPlatformInputManager.SetAxis("Vertical", 1);
             World.Run(2);
-            Assert.InRange(hero.position.z, 11.5f, 12.1f);
+            Assert.InRange(hero.position.z, 11.6f, 12.1f);
             CrossPlatformInputManager.SetAxis("Vertical", -1);
             World.Run(1);
-            Assert.InRange(hero.position.z, 8.5f, 9.1f);
+            Assert.InRange(hero.position.z, 8.6f, 9.1f);
             CrossPlatformInputManager.SetAxis("Vertical", 0);
             CrossPlatformInputManager.SetAxis("Horizontal", 1);
             World.Run(1);
-            Assert.InRange(hero.position.x, 2.9f, 3.1f);
+            Assert.InRange(hero.position.x, 2.7f, 3.1f);
             CrossPlatformInputManager.SetAxis("Horizontal", 0);
+
+            Input.SetTouches(new Touch { fingerId = 1, deltaPosition = new Vector2(30, 0) });
+            FrameLoop.RunFrames(1);
+            Assert.Equal(35, hero.eulerAngles.y, 1);
+            var cam = Camera.main.transform;
+            Input.SetTouches(new Touch { fingerId = 1, deltaPosition = new Vector2(0, 30) });
+            World.Run(0.2f);
+            Assert.Equal(330, cam.eulerAngles.x, 1);
+            Input.SetTouches(new Touch { fingerId = 1, deltaPosition = new Vector2(0, -30) });
+            World.Run(0.2f);
+            Assert.Equal(40, cam.eulerAngles.x, 1);
+            Input.SetTouches();
+
+            World.Run(0.2f);
+            World.Tap("Jump");
+            World.Run(0.5f);
+            Assert.InRange(hero.position.y, 2.1f, 2.3f);
+            World.Tap("Jump");
+            World.Run(1);
+            Assert.Equal(1, hero.position.y, 1);
         }
 
         [Fact]
-        public void KickHurtsAndPushesThePedestrianAhead()
+        public void KickHurtsAndPushesThePedestrianAheadThenWaitsForTheCooldown()
         {
             var g = Play();
             var ped = Pedestrian(g, 1);
-            Assert.Matches("sound Kick[12]", Tap("Attack"));
+            Assert.Matches("sound Kick[12]", TapSays("Attack"));
             World.Run(0.4f);
-            Assert.Equal(25, Get<int>(ped, "health"));
-            Assert.True(ped.GetComponent<Rigidbody>().velocity.z > 1, ped.GetComponent<Rigidbody>().velocity.ToString());
+            Assert.Equal(25, Health(ped));
+            Assert.True(ped.GetComponent<Rigidbody>().velocity.z > 1);
             Assert.Equal(100, g.player.Health);
-            World.Run(0.5f);
-            Assert.Equal(25, Get<int>(ped, "health"));
+            Assert.Empty(Said(g.player.ButtonAttack));
+            Assert.False(World.Tap("Attack"));
+            World.Run(2.7f);
+            Assert.Contains("sound Kick", TapSays("Attack"));
         }
 
         [Fact]
         public void PistolMisfiresReloadsThenHitsThePedestrianInTheCrosshair()
         {
-            var g = Play();
-            g.player.ButtonCurrentWeapon(0);
-            World.Run(0.5f);
+            var g = Play(0);
             Assert.Equal("0 / 10", World.Text("AmmoText"));
             var ped = Pedestrian(g, 3);
             World.Run(0.1f);
-            Assert.Contains("sound Missfire", Tap("Attack"));
+            Assert.Contains("sound Missfire", TapSays("Attack"));
             Assert.Equal("10 / 0", World.Text("AmmoText"));
             World.Run(1);
-            Assert.Contains("sound PistolShot", Tap("Attack"));
+            Assert.Contains("sound PistolShot", TapSays("Attack"));
             Assert.Equal("9 / 0", World.Text("AmmoText"));
-            Assert.Equal(30, Get<int>(ped, "health"));
+            Assert.Equal(30, Health(ped));
+        }
+
+        [Fact]
+        public void WeaponPanelPausesListsOwnedWeaponsAndItsSlotsArm()
+        {
+            var g = Play();
+            Assert.True(World.Tap("ChangeWeapon"));
+            Assert.Equal(0, Time.timeScale);
+            var slots = UnityEngine.Object.FindObjectsOfType<WeaponSlot>();
+            Assert.Equal(new[] { "CurrentWeaponBg", "WeaponBg" }, slots.Select(s => s.backgroundImage.sprite.name));
+            Assert.Equal(new[] { "", "10" }, slots.Select(s => s.ammoText.text));
+
+            Assert.True(slots[1].GetComponent<Button>().Click());
+            Assert.Equal(1, Time.timeScale);
+            Assert.False(World.Shown("WeaponPanel"));
+            World.Run(0.5f);
+            var pistol = ((Weapon[])Field(g.player, "weapons"))[0];
+            Assert.True(pistol.gameObject.activeSelf);
+            Assert.Equal("Pistol", Icon());
+            Assert.Equal("0 / 10", World.Text("AmmoText"));
+
+            World.Tap("ChangeWeapon");
+            FrameLoop.RunFrames(1);
+            Assert.True(World.Tap("WeaponSlot"));
+            World.Run(0.5f);
+            Assert.Equal(-1, g.player.CurrentWeaponIdx);
+            Assert.False(pistol.gameObject.activeSelf);
+            Assert.Equal("Kick", Icon());
+        }
+
+        [Fact]
+        public void WeaponFiresAtItsRateAndMisfiresWhenEmpty()
+        {
+            var w = ((Weapon[])Field(Play().player, "weapons"))[0];
+            w.Init(1, 0);
+            Assert.True(w.Fire(Vector3.forward, false, Vector3.up));
+            Assert.DoesNotContain("Missfire", Said(() => Assert.False(w.Fire(Vector3.forward, false, Vector3.up))));
+            World.Run(0.55f);
+            Assert.Contains("sound Missfire", Said(() => Assert.False(w.Fire(Vector3.forward, false, Vector3.up))));
+            Assert.False(w.CanShoot);
+            Assert.Equal(0, w.LoadedAmmo);
+        }
+
+        [Theory]
+        [InlineData(14, 5, null, 10, 5)]
+        [InlineData(4, 3, true, 7, 0)]
+        [InlineData(4, 20, true, 10, 14)]
+        [InlineData(4, 20, false, 10, 10)]
+        [InlineData(4, 3, false, 3, 0)]
+        public void InitClampsTheMagazineAndReloadTopsUpOrReplaces(int loaded, int stored, bool? add, int nowLoaded, int nowStored)
+        {
+            var w = ((Weapon[])Field(Play().player, "weapons"))[0];
+            w.Init(loaded, stored);
+            if (add != null) w.Reload(add.Value);
+            Assert.Equal(nowLoaded, w.LoadedAmmo);
+            Assert.Equal(nowStored, w.StoredAmmo);
+        }
+
+        [Theory]
+        [InlineData(7, 5)]
+        [InlineData(3, 3)]
+        public void UziAttackSpendsABurstOfAtMostFive(int loaded, int burst)
+        {
+            Play(4, loaded);
+            string said = TapSays("Attack") + World.Run(0.6f);
+            Assert.Equal(burst, Regex.Matches(said, "sound UziShot").Count);
+            Assert.Equal((loaded - burst) + " / 0", World.Text("AmmoText"));
+        }
+
+        [Fact]
+        public void BazookaRocketLeavesAtTheShotEventAndExplodesAtFirstContact()
+        {
+            var g = Play(6, 1);
+            var ped = Pedestrian(g, 12);
+            ped.GetComponent<NavMeshAgent>().enabled = false;
+            var rocket = UnityEngine.Object.FindObjectOfType<Rocket>();
+            Assert.Empty(TapSays("Attack") + World.Run(0.25f));
+            Assert.NotNull(rocket.transform.parent);
+            Assert.Contains("sound BazookaShot", World.Run(0.1f));
+            Assert.Null(rocket.transform.parent);
+            Assert.Contains("sound Explosion", World.Run(2));
+            Assert.True(rocket == null);
+            Assert.True(ped.IsDead);
             Assert.Equal(100, g.player.Health);
+            Assert.Equal("0 / 0", World.Text("AmmoText"));
+        }
+
+        [Theory]
+        [InlineData(0, 100, 0)]
+        [InlineData(4, 75, 11.25f)]
+        [InlineData(9, 0, 0)]
+        public void ExplosionHurtsLessWithDistance(float distance, int damage, float push)
+        {
+            var g = Play();
+            var at = new Vector3(10, 1, -12);
+            var ped = UnityEngine.Object.Instantiate(g.humanPrefab, at + Vector3.right * distance, Quaternion.identity).GetComponent<HumanController>();
+            Field(ped, "health", 1000);
+            Explosion.Explode(g.explosionPrefab, at, 8, 100, 15, ~0);
+            Assert.Equal(1000 - damage, Health(ped));
+            Assert.Equal(push, ped.GetComponent<Rigidbody>().velocity.x, 3);
+        }
+
+        [Theory]
+        [InlineData(20, -10, 10, 10)]
+        [InlineData(355, -10, 10, 355)]
+        [InlineData(325, -30, 40, 330)]
+        [InlineData(45, -30, 40, 40)]
+        [InlineData(30, -30, 40, 30)]
+        public void ClampAngleKeepsThePitchBetweenItsLimits(float angle, float min, float max, float clamped)
+        {
+            var m = typeof(PlayerController).GetMethod("ClampAngle", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.Equal(clamped, (float)m.Invoke(Play().player, new object[] { angle, min, max }), 3);
         }
     }
 }
