@@ -57,10 +57,13 @@ namespace Game.Tests
 
         static string TapSays(string name) { return Said(() => Assert.True(World.Tap(name), name)); }
 
+        /// <summary>A pedestrian standing that far ahead of the hero.</summary>
         static HumanController Pedestrian(GameScene g, float ahead)
         {
             var t = g.hero.transform;
-            return UnityEngine.Object.Instantiate(g.humanPrefab, t.position + t.forward * ahead, t.rotation).GetComponent<HumanController>();
+            var ped = UnityEngine.Object.Instantiate(g.humanPrefab, t.position + t.forward * ahead, t.rotation);
+            ped.GetComponent<NavMeshAgent>().enabled = false;
+            return ped.GetComponent<HumanController>();
         }
 
         static int Health(Bot b) { return (int)Field(b, "health"); }
@@ -207,7 +210,6 @@ namespace Game.Tests
         {
             var g = Play(6, 1);
             var ped = Pedestrian(g, 12);
-            ped.GetComponent<NavMeshAgent>().enabled = false;
             var rocket = UnityEngine.Object.FindObjectOfType<Rocket>();
             Assert.Empty(TapSays("Attack") + World.Run(0.25f));
             Assert.NotNull(rocket.transform.parent);
