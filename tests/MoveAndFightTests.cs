@@ -120,6 +120,7 @@ namespace Game.Tests
             Assert.Empty(Said(g.player.ButtonAttack));
             Assert.False(World.Tap("Attack"));
             World.Run(2.7f);
+            Assert.Equal(25, Health(ped));
             Assert.Contains("sound Kick", TapSays("Attack"));
         }
 
