@@ -103,5 +103,83 @@ namespace Game.Tests
                 Assert.Equal(tanksLeft.ToString(), World.Text("FuelTanks"));
             }
         }
+
+        static ButtonCooldown RopeCooldown { get { return World.Button("Rope").GetComponent<ButtonCooldown>(); } }
+
+        [Fact]
+        public void RopeAtTheStartPullsTheParkedCarCloseAndCoolsDown()
+        {
+            var g = Game();
+            var p = g.player;
+            p.ButtonCurrentWeapon(0);
+            World.Run(0.5f);
+            Assert.True(World.Tap("Rope"));
+            Assert.Equal(-1, p.CurrentWeaponIdx);
+            Assert.Contains("sound Whip", World.Run(0.4f));
+            Assert.NotEqual(Vector3.zero, p.GetComponent<LineRenderer>().GetPosition(1));
+            World.Run(1);
+            Assert.InRange(Vector3.Distance(g.parkedCar.transform.position, Pos), 3f, 4f);
+            Assert.False(World.Button("Rope").interactable);
+            Assert.Equal(6, RopeCooldown.Cooldown);
+            World.Run(5);
+            Assert.True(World.Button("Rope").interactable);
+        }
+
+        [Theory]
+        [InlineData("Human")]
+        [InlineData("Helicopter")]
+        [InlineData("Truck")]
+        [InlineData("Car")]
+        [InlineData("")]
+        public void RopeHitsPullsCapturesOrMisses(string kind)
+        {
+            var g = Game();
+            var p = g.player;
+            g.parkedCar.transform.position += Vector3.back * 20;
+            var traffic = TrafficManager.Instance;
+            GameObject target = null;
+            if (kind == "Car")
+            {
+                target = ((List<CarController>)F(traffic, "cars"))[0].gameObject;
+                target.transform.position = new Vector3(0, 0.75f, 12);
+            }
+            else if (kind == "") p.transform.rotation = Quaternion.Euler(0, 180, 0);
+            else
+            {
+                var prefab = kind == "Human" ? g.humanPrefab : kind == "Helicopter" ? g.helicopterPrefab : g.truckPrefab;
+                target = Object.Instantiate(prefab, new Vector3(0, kind == "Helicopter" ? 3 : 1, 10), Quaternion.identity);
+                target.GetComponent<Bot>().enabled = kind == "Human";
+            }
+            var start = target == null ? Vector3.zero : target.transform.position;
+            World.Run(0.1f);
+            World.Tap("Rope");
+            string heard = "";
+            float far = 0, near = 99;
+            for (int i = 1; i <= 240; i++)
+            {
+                heard += World.Run(1 / 60f);
+                var head = F(p, "ropeHead") as Transform;
+                if (head != null) far = Mathf.Max(far, Vector3.Distance(head.position, Camera.main.transform.position));
+                if (target != null) near = Mathf.Min(near, Vector3.Distance(target.transform.position, Pos));
+            }
+            Assert.Equal(kind == "" ? 2 : 6, RopeCooldown.Cooldown);
+            Assert.True(F(p, "ropeHead") as Object == null);
+            Assert.Equal(State.Walking, p.CurrentState);
+            var bot = kind == "" ? null : target.GetComponent<Bot>();
+            if (kind == "") Assert.InRange(far, 49, 52);
+            else if (kind == "Car")
+            {
+                Assert.InRange(near, 3f, 4f);
+                Assert.Contains(bot as CarController, (List<CarController>)F(traffic, "carsParked"));
+                var walkers = (List<HumanController>)F(traffic, "humans");
+                Assert.Single(Object.FindObjectsOfType<HumanController>(), h => !walkers.Contains(h));
+            }
+            else
+            {
+                Assert.Contains("sound KickHit", heard);
+                Assert.Equal((int)F(bot, "healthMax") - 25, (int)F(bot, "health"));
+                if (kind == "Truck") Assert.InRange(Vector3.Distance(target.transform.position, start), 0.5f, 3.7f);
+            }
+        }
     }
 }
