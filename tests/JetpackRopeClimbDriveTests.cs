@@ -181,5 +181,121 @@ namespace Game.Tests
                 if (kind == "Truck") Assert.InRange(Vector3.Distance(target.transform.position, start), 0.5f, 3.7f);
             }
         }
+
+        [Fact]
+        public void RopeAtAWallPullsTheHeroWhoClimbsSidestepsAndLetsGo()
+        {
+            var g = Game();
+            var p = g.player;
+            g.parkedCar.transform.position += Vector3.back * 20;
+            Camera.main.transform.localRotation = Quaternion.Euler(-10, 0, 0);
+            World.Tap("Rope");
+            World.Run(1.5f);
+            float z = Pos.z;
+            World.Run(0.2f);
+            Assert.InRange(Pos.z - z, 2.8f, 3.2f);
+            World.Run(1.5f);
+            Assert.Equal(State.Climbing, p.CurrentState);
+            Assert.True(World.Shown("ClimbingPanel"));
+            var at = Pos;
+            Stick(0, 1);
+            World.Run(0.5f);
+            Stick(1, 0);
+            World.Run(0.5f);
+            Assert.InRange(Pos.y - at.y, 1.4f, 1.6f);
+            Assert.InRange(Pos.x - at.x, 0.7f, 0.8f);
+            Assert.Equal(Vector3.forward, p.transform.forward);
+            Stick(0, 0);
+            Assert.True(World.Tap("StopClimbing"));
+            World.Run(0.3f);
+            Assert.Equal(State.Walking, p.CurrentState);
+            Assert.True(Pos.z < at.z - 0.3f);
+            Assert.Equal(6, RopeCooldown.Cooldown);
+        }
+
+        [Theory]
+        [InlineData(0, 9, 0, 1, -1, 10.5f, 12, 25.5f)]  // the top: vaults onto the roof
+        [InlineData(0, 3, 0, -1, -1, 0.5f, 2, 0)]      // ground under the hero
+        [InlineData(5.5f, 5, 1, 0, 6, 0, 5, 23)]       // past the wall's edge
+        public void ClimbingEndsAtTheTopOnTheGroundOrPastTheEdge(float x, float y, float sx, float sy, float xMin, float yMin, float yMax, float zMin)
+        {
+            var p = Game().player;
+            p.transform.position = new Vector3(x, y, 23);
+            F(p, "isGrounded", false);
+            ((StateMachine<State>)F(p, "state")).CurrentState = State.Climbing;
+            Stick(sx, sy);
+            World.Run(2);
+            Assert.Equal(State.Walking, p.CurrentState);
+            Assert.InRange(Pos.x, xMin, 99);
+            Assert.InRange(Pos.y, yMin, yMax);
+            Assert.InRange(Pos.z, zMin, 99);
+        }
+
+        [Fact]
+        public void DrivingTheParkedCarAndGettingOut()
+        {
+            var g = Game();
+            var p = g.player;
+            var car = g.parkedCar.transform;
+            var cam = ((RCCCarCamera)F(p, "rccCamera")).transform;
+            Stick(1, 0);
+            World.Run(1.5f);
+            Stick(0, 0);
+            Assert.True(World.Tap("UseCar"));
+            World.Run(0.1f);
+            Assert.True(World.Shown("DrivingPanel") && !World.Shown("Body") && p.GetComponent<Rigidbody>().isKinematic);
+            Assert.Equal(cam, Camera.main.transform);
+            Stick(0, 1);
+            World.Run(1);
+            Assert.InRange(car.position.z, 5, 15);
+            Stick(1, 1);
+            World.Run(1);
+            Assert.InRange(car.eulerAngles.y, 10, 90);
+            Assert.Equal(car.position - car.forward * 6 + Vector3.up * 2.5f, cam.position);
+            var exit = g.parkedCar.GetComponent<CarController>().ExitPointTransform;
+            Assert.True(World.Tap("ExitCar"));
+            Assert.Equal(State.Walking, p.CurrentState);
+            Assert.Equal(exit.position, Pos);
+            Assert.Equal(car.forward, p.transform.forward);
+            Assert.Equal(cam.rotation, Camera.main.transform.parent.rotation);
+        }
+
+        [Theory]
+        [InlineData(0.75f)]
+        [InlineData(110)]
+        public void GettingOutOnTheGroundOrThreeMetresUpWithoutIt(float h)
+        {
+            var g = Game();
+            var p = g.player;
+            var car = g.parkedCar.GetComponent<CarController>();
+            p.transform.position = new Vector3(4.5f, 1, 0);
+            World.Run(0.1f);
+            World.Tap("UseCar");
+            car.transform.position = new Vector3(6, h, 0);
+            car.transform.rotation = Quaternion.Euler(0, 90, 0);
+            World.Run(0.02f);
+            var exit = car.ExitPointTransform.position;
+            World.Tap("ExitCar");
+            Assert.Equal(h < 1 ? exit : exit + Vector3.up * 3, Pos);
+            Assert.Equal(h < 1 ? 90 : 0, p.transform.eulerAngles.y, 1);
+        }
+
+        [Fact]
+        public void TakingATrafficCarThrowsTheDriverOutAndItsWreckPutsTheHeroOut()
+        {
+            var p = Game().player;
+            var tm = TrafficManager.Instance;
+            var car = ((List<CarController>)F(tm, "cars"))[0];
+            car.transform.position = new Vector3(-2.2f, 0.75f, 0);
+            World.Run(0.04f);
+            Assert.True(World.Tap("UseCar"));
+            Assert.Contains(car, (List<CarController>)F(tm, "carsParked"));
+            var walkers = (List<HumanController>)F(tm, "humans");
+            Assert.Single(Object.FindObjectsOfType<HumanController>(), h => !walkers.Contains(h));
+            car.Hit(1000, Vector3.zero, true);
+            World.Run(0.1f);
+            Assert.Equal(State.Walking, p.CurrentState);
+            Assert.True(World.Shown("WalkingPanel"));
+        }
     }
 }
