@@ -263,6 +263,6 @@ public class JetpackRopeClimbDriveTests
         Assert.Equal(1, ThrownDrivers);
         car.Hit(1000, Vector3.zero, true);
         World.Run(0.1f);
-        Assert.True(p.CurrentState == State.Walking && World.Shown("WalkingPanel"));
+        Assert.True(p.CurrentState == State.Walking && Vector3.Distance(car.ExitPointTransform.position, Pos) < 1);
     }
 }
