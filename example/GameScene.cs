@@ -249,7 +249,7 @@ namespace Example
             radarCamera = radar.AddComponent<Camera>();
             Obj("MapPoint", hero.transform).AddComponent<MapPoint>().With("staticX", 90f);
 
-            carCamera = Obj("CarCamera", null, new Vector3(0, 2, -4)).AddComponent<Camera>().gameObject.AddComponent<RCCCarCamera>();
+            carCamera = Obj("CarCamera", hero.transform, new Vector3(0, 1, -4)).AddComponent<Camera>().gameObject.AddComponent<RCCCarCamera>();
             deathCamera = Hidden("DeathCamera").AddComponent<DeathCameraController>();
             deathCamera.gameObject.AddComponent<Camera>();
 
