@@ -32,7 +32,7 @@ public class JetpackRopeClimbDriveTests
     static GameScene Game()
     {
         var g = World.Game();
-        PlayerPrefs.SetInt("CurrentMission", 1); // no mission panel pausing the game
+        PlayerPrefs.SetInt("CurrentMission", 1); // no mission panel
         FrameLoop.RunFrames(1);
         return g;
     }
@@ -73,13 +73,13 @@ public class JetpackRopeClimbDriveTests
     }
 
     [Theory]
-    [InlineData(50, 0, 10, 0, 1, 9)]       // fuel falls by 1 a second
-    [InlineData(50, 0, 0.5f, 1, 1, 19.5f)] // an empty tank takes the spare
+    [InlineData(50, 0, 10, 0, 1, 9)]       // 1 fuel a second
+    [InlineData(50, 0, 0.5f, 1, 1, 19.5f)] // spare tank in
     [InlineData(50, 0, 0.5f, 0, 1, -1)]    // none left: walks
-    [InlineData(99, 0, 10, 0, 1, 9)]       // never above 100
-    [InlineData(3, 0, 10, 0, 0.9f, 9.1f)]  // ground below in the first second
-    [InlineData(3, 0, 10, 0, 1.2f, -1)]    // ground below after it: lands
-    [InlineData(8, 10, 10, 0, 1.2f, -1)]   // a wall 2 m ahead: lands
+    [InlineData(99, 0, 10, 0, 1, 9)]       // ceiling 100
+    [InlineData(3, 0, 10, 0, 0.9f, 9.1f)]  // ground below, first second
+    [InlineData(3, 0, 10, 0, 1.2f, -1)]    // ground below: lands
+    [InlineData(8, 10, 10, 0, 1.2f, -1)]   // wall 2 m ahead: lands
     public void JetpackFuelTanksCeilingAndLanding(float y, float z, float fuel, int tanks, float seconds, float fuelLeft)
     {
         var p = Game().player;
@@ -98,8 +98,7 @@ public class JetpackRopeClimbDriveTests
     [Fact]
     public void RopeAtTheStartPullsTheParkedCarCloseAndCoolsDown()
     {
-        var g = Game();
-        var p = g.player;
+        var g = Game(); var p = g.player;
         p.ButtonCurrentWeapon(0);
         World.Run(0.5f);
         Assert.True(World.Tap("Rope"));
@@ -121,8 +120,7 @@ public class JetpackRopeClimbDriveTests
     [InlineData("")]    // nothing: a miss
     public void RopeHitsPullsCapturesOrMisses(string kind)
     {
-        var g = Game();
-        var p = g.player;
+        var g = Game(); var p = g.player;
         g.parkedCar.transform.position += Vector3.back * 20;
         GameObject target = null;
         if (kind == "Car")
@@ -169,8 +167,7 @@ public class JetpackRopeClimbDriveTests
     [Fact]
     public void RopeAtAWallPullsTheHeroWhoClimbsSidestepsAndLetsGo()
     {
-        var g = Game();
-        var p = g.player;
+        var g = Game(); var p = g.player;
         g.parkedCar.transform.position += Vector3.back * 20;
         Camera.main.transform.localRotation = Quaternion.Euler(-10, 0, 0);
         World.Tap("Rope");
@@ -190,6 +187,7 @@ public class JetpackRopeClimbDriveTests
         Assert.True(World.Tap("StopClimbing"));
         World.Run(0.3f);
         Assert.True(p.CurrentState == State.Walking && Pos.z < at.z - 0.3f);
+        Assert.InRange(Vector3.Distance(Camera.main.transform.position, Pos), 3, 5);
         Assert.Equal(6, RopeCooldown.Cooldown);
     }
 
@@ -211,8 +209,7 @@ public class JetpackRopeClimbDriveTests
     [Fact]
     public void DrivingTheParkedCarAndGettingOut()
     {
-        var g = Game();
-        var p = g.player;
+        var g = Game(); var p = g.player;
         var car = g.parkedCar.transform;
         var cam = ((RCCCarCamera)F(p, "rccCamera")).transform;
         Stick(1, 0, 1.5f);
