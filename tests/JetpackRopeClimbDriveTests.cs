@@ -121,7 +121,7 @@ public class JetpackRopeClimbDriveTests
     public void RopeHitsPullsCapturesOrMisses(string kind)
     {
         var g = Game(); var p = g.player;
-        g.parkedCar.transform.position += Vector3.back * 20;
+        g.parkedCar.transform.position += kind == "" ? Vector3.right * 100 : Vector3.back * 20;
         GameObject target = null;
         if (kind == "Car")
         {
