@@ -216,7 +216,7 @@ namespace Example
             heroAnimator.AddClip("Death", 1.5f).AddEvent(1.5f, "OnAnimationRecover");
             hero.AddComponent<LineRenderer>();
 
-            var body = Obj("Body", hero.transform);
+            var body = Obj("Body", hero.transform).Layer("Player");
             var capsule = body.AddComponent<CapsuleCollider>().With("radius", 0.4f).With("height", 2f);
             var jetpack = Hidden("Jetpack", hero.transform, new Vector3(0, 0.3f, -0.4f));
             var ropeHand = Obj("RopeHand", hero.transform, new Vector3(0.3f, 0.5f, 0.3f));
@@ -264,6 +264,7 @@ namespace Example
                 .With("isCaptureCarWithRope", true).With("crosshairTrigger", crosshairTrigger)
                 .With("weapons", weapons).With("shootLayerMask", SolidMask & ~Mask("Player"))
                 .With("kickIcon", new Sprite("Kick")).With("capsuleCollider", capsule);
+            radar.AddComponent<RadarCamera>().With("playerController", player);
             rigid.velocity = Vector3.zero;
         }
 

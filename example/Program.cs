@@ -146,6 +146,10 @@ namespace Example
             {
                 parts.AppendFormat(Inv, " fill {0:0.00}", image.fillAmount);
             }
+            if (Mathf.Abs(Mathf.DeltaAngle(0, t.eulerAngles.z)) > 0.5f)
+            {
+                parts.AppendFormat(Inv, " turned {0:0}", Mathf.DeltaAngle(0, t.eulerAngles.z));
+            }
             sb.Append(new string(' ', depth * 2)).Append(t.name).Append(parts).Append('\n');
             for (int i = 0; i < t.childCount; i++)
             {
