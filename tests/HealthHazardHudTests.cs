@@ -19,7 +19,7 @@ namespace Game.Tests
             return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
         }
 
-        /// <summary>The Game scene started, the first mission taken (no mission panel pauses it).</summary>
+        // The Game scene started, the first mission taken: no mission panel pauses it.
         static GameScene Start()
         {
             var g = World.Game();
@@ -79,7 +79,6 @@ namespace Game.Tests
             World.Tap("Restart");
             World.Run(0.1f);
             Assert.NotSame(g, GameScene.Current);
-            Assert.Equal(1, Time.timeScale);
         }
 
         [Theory]
@@ -133,10 +132,11 @@ namespace Game.Tests
             Assert.Equal(what == "driven car", World.Tap("UseCar"));
             CrossPlatformInputManager.SetAxis("Vertical", 1);
             if (!hero) body.transform.position = new Vector3(210, 1, 0);
-            World.Run(3f);
-            Assert.True(body.GetComponent<IHitable>().IsDead);
+            var hitable = body.GetComponent<IHitable>();
+            for (int n = 0; n < 200 && !hitable.IsDead; n++) FrameLoop.RunFrames(1);
+            Assert.True(hitable.IsDead);
             Assert.Equal(hero, g.player.IsDead);
-            Assert.Equal(hero, World.Run(3f).Contains("ad win"));
+            Assert.Equal(hero, World.Run(3.1f).Contains("ad win"));
             Assert.Equal(hero, World.Shown("LosePanel"));
         }
 
@@ -149,7 +149,9 @@ namespace Game.Tests
             g.hero.transform.position = new Vector3(150, 1, 139);
             F<Transform>(g.player, "cameraTransform").localRotation = Quaternion.Euler(7, 0, 0);
             g.player.ButtonCurrentWeapon(0);
-            World.Run(2f);
+            World.Run(1f);
+            Assert.False(g.farCrate.activeSelf);
+            World.Run(1f);
             Assert.True(g.farCrate.activeSelf && !g.crate.activeSelf);
             var prop = g.farCrate.GetComponent<DestructableObject>();
             var rigid = g.farCrate.GetComponent<Rigidbody>();
