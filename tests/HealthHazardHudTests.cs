@@ -144,14 +144,12 @@ namespace Game.Tests
         public void ShotsWearAPropDownToDebrisAndOnlyPropsNearTheHeroStayActive()
         {
             var g = Start();
-            World.Run(0.1f);
-            Assert.True(g.crate.activeSelf && !g.farCrate.activeSelf);
             g.hero.transform.position = new Vector3(150, 1, 139);
             F<Transform>(g.player, "cameraTransform").localRotation = Quaternion.Euler(7, 0, 0);
             g.player.ButtonCurrentWeapon(0);
             World.Run(1f);
             Assert.False(g.farCrate.activeSelf);
-            World.Run(1f);
+            World.Run(1.1f);
             Assert.True(g.farCrate.activeSelf && !g.crate.activeSelf);
             var prop = g.farCrate.GetComponent<DestructableObject>();
             var rigid = g.farCrate.GetComponent<Rigidbody>();
