@@ -264,6 +264,7 @@ namespace Example
                 .With("isCaptureCarWithRope", true).With("crosshairTrigger", crosshairTrigger)
                 .With("weapons", weapons).With("shootLayerMask", SolidMask & ~Mask("Player"))
                 .With("kickIcon", new Sprite("Kick")).With("capsuleCollider", capsule);
+            radar.AddComponent<RadarCamera>().With("playerController", player);
             rigid.velocity = Vector3.zero;
         }
 
