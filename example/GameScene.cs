@@ -164,7 +164,7 @@ namespace Example
             truckPrefab.AddComponent<NavMeshAgent>().speed = 8;
             for (int i = 0; i < 3; i++)
             {
-                var s = Instantiate(soldierPrefab, truckPrefab.transform, new Vector3(i - 1, 1, -2));
+                var s = Instantiate(soldierPrefab, truckPrefab.transform, new Vector3(i % 2 == 0 ? -2 : 2, 1, i - 1));
                 s.SetActive(false);
             }
             truckPrefab.AddComponent<MilitaryTruckController>().With("healthMax", 300).With("centerHeight", 1.25f);

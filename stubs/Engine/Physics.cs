@@ -283,14 +283,14 @@ namespace UnityEngine
     {
         public Vector3 center;
         public Vector3 size = Vector3.one;
-        internal override Shape WorldShape { get { return Shape.Box(transform.position + center, size); } }
+        internal override Shape WorldShape { get { return Shape.Box(transform.TransformPoint(center), size); } }
     }
 
     public class SphereCollider : Collider
     {
         public Vector3 center;
         public float radius = 0.5f;
-        internal override Shape WorldShape { get { return Shape.Capsule(transform.position + center, 0, radius); } }
+        internal override Shape WorldShape { get { return Shape.Capsule(transform.TransformPoint(center), 0, radius); } }
     }
 
     /// <summary>Always upright.</summary>
@@ -301,7 +301,7 @@ namespace UnityEngine
         public float height = 2;
         internal override Shape WorldShape
         {
-            get { return Shape.Capsule(transform.position + center, Math.Max(0, height / 2 - radius), radius); }
+            get { return Shape.Capsule(transform.TransformPoint(center), Math.Max(0, height / 2 - radius), radius); }
         }
     }
 
