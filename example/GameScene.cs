@@ -152,11 +152,12 @@ namespace Example
 
             soldierPrefab = Prefab("Soldier").Layer("Human", "Soldier");
             Body(soldierPrefab, true);
-            soldierPrefab.AddComponent<CapsuleCollider>().With("radius", 0.3f).With("height", 1.8f);
+            // Its origin at the feet: it shoots from 1 m up.
+            soldierPrefab.AddComponent<CapsuleCollider>().With("radius", 0.3f).With("height", 1.8f).With("center", new Vector3(0, 0.9f, 0));
             soldierPrefab.AddComponent<NavMeshAgent>().speed = 3;
             BotClips(soldierPrefab);
             var soldierGun = Gun<Pistol>("Rifle", soldierPrefab.transform, e, 5, 30, 2, 1000, "PistolShot").With("loadedAmmo", 1000);
-            soldierPrefab.AddComponent<SoldierController>().With("weapon", soldierGun).With("healthMax", 50).With("centerHeight", 0f);
+            soldierPrefab.AddComponent<SoldierController>().With("weapon", soldierGun).With("healthMax", 50).With("centerHeight", 0.9f);
 
             truckPrefab = Prefab("MilitaryTruck").Layer("Car", "Truck");
             Body(truckPrefab, true);
@@ -164,7 +165,8 @@ namespace Example
             truckPrefab.AddComponent<NavMeshAgent>().speed = 8;
             for (int i = 0; i < 3; i++)
             {
-                var s = Instantiate(soldierPrefab, truckPrefab.transform, new Vector3(i % 2 == 0 ? -2 : 2, 1, i - 1));
+                // Beside the truck's box, not in it, so once out they stand clear of it.
+                var s = Instantiate(soldierPrefab, truckPrefab.transform, new Vector3(i % 2 == 0 ? -2 : 2, 0, i - 1));
                 s.SetActive(false);
             }
             truckPrefab.AddComponent<MilitaryTruckController>().With("healthMax", 300).With("centerHeight", 1.25f);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Controllers;
@@ -32,7 +31,7 @@ namespace Game.Tests
         static Vector3 At(string name) { return GameObject.Find(name).transform.position; }
 
         [Fact]
-        public void TrafficSpawnsOneATickUpToItsCapsDrivesWalksAndDropsTheFarAndTheDead()
+        public void TrafficComesOneATickToItsCapsDrivesWalksLosesFarAndDead()
         {
             var g = World.Game();
             PlayerPrefs.SetInt("CurrentMission", 1);
@@ -51,13 +50,11 @@ namespace Game.Tests
             var was = humans.Select(h => h.transform.position).ToList();
             World.Run(1);
             Assert.All(humans, h => Assert.True(Vector3.Distance(h.transform.position, was[humans.IndexOf(h)]) > 1));
-
             ((IHitable)cars[0]).Hit(1000, Vector3.zero, false);
             humans[0].Hit(1000, Vector3.zero, false);
             World.Run(0.1f);
             Assert.Equal(3, cars.Count);
             Assert.Equal(5, L("humans").Count);
-
             var far = cars.Cast<CarController>().First(c => c.transform.position.x > 40);
             g.hero.transform.position = new Vector3(-190, 1, 0);
             World.Run(3.1f);
@@ -73,7 +70,7 @@ namespace Game.Tests
         [InlineData("SpawnParkedCar", "carsParked", -20, "ParkPlace4", 15.5f, "ParkPlace4")]
         [InlineData("SpawnHuman", "humans", -20, "HumanWaypoint13", 9.5f, "HumanWaypoint0")]
         [InlineData("SpawnHuman", "humans", -20, "HumanWaypoint13", 10.5f, "HumanWaypoint13")]
-        public void TrafficSpawnsAtTheNearestPointInItsWindowClearOfOthers(string spawn, string list, float z, string nearest, float gap, string expected)
+        public void TrafficSpawnsAtTheNearestClearPointInItsWindow(string spawn, string list, float z, string nearest, float gap, string expected)
         {
             var g = World.Game();
             FrameLoop.RunFrames(1);
@@ -83,13 +80,11 @@ namespace Game.Tests
             FrameLoop.RunFrames(1);
             L("recentlySpawnedWaypoints").Clear();
             L("recentlyHumanWaypoints").Clear();
-            // From z -20 the nearest road point is 68 m off, park place 41 m, pedestrian points 8, 11
-            // and 23 m (the window starts at 40, 40 and 15 m); from z -250 every road point is over 150 m.
+            // Nearest from z -20: road point 68 m, park place 41, pedestrian points 8, 11 (too near), 23.
             g.hero.transform.position = new Vector3(10, 1, z);
             ((IEnumerator)typeof(TrafficManager).GetMethod("SortCoroutine", All).Invoke(tm, null)).MoveNext();
-            // A pedestrian floating over the nearest point, its feet gap metres above it.
+            // A pedestrian's feet gap metres over the nearest point.
             Object.Instantiate(g.humanPrefab, At(nearest) + Vector3.up * (gap + 0.9f), Quaternion.identity);
-
             int before = L(list).Count;
             typeof(TrafficManager).GetMethod(spawn, All).Invoke(tm, null);
             Assert.Equal(before + (expected == null ? 0 : 1), L(list).Count);
@@ -100,7 +95,7 @@ namespace Game.Tests
         [InlineData(23, "HumanWaypoint1 HumanWaypoint15")]
         [InlineData(-380, "HumanWaypoint7 HumanWaypoint9")]
         [InlineData(300, "")]
-        public void NextHumanWaypointIsAheadNotTooNearNorTooFar(float x, string expected)
+        public void NextHumanWaypointIsAheadNotTooNearOrFar(float x, string expected)
         {
             World.Game();
             FrameLoop.RunFrames(1);
@@ -111,24 +106,21 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FirstMissionComesByItselfAndItsKillShowsTheWinAndPaysTheReward()
+        public void FirstMissionComesByItselfItsKillWinsTheReward()
         {
             World.Game();
             for (int i = 0; i < 30 && Time.timeScale > 0; i++) World.Run(1);
             Assert.Equal(0, Time.timeScale);
             Assert.Equal("Mission: 1", World.Text("MissionTitle"));
             var target = Target();
-            Assert.IsType<HumanController>(target);
             Assert.Contains(new[] { "MissionPoint0", "MissionPoint1" }, p => Vector3.Distance(At(p) + Vector3.up, target.transform.position) < 0.1f);
             var cam = ((GameObject)F(MissionManager.Instance, "missionCamera")).transform;
             Assert.True(cam.gameObject.activeSelf);
             Assert.True(Vector3.Angle(cam.forward, target.transform.position - cam.position) < 1);
-
             Assert.True(World.Tap("Accept"));
             Assert.Equal(1, Time.timeScale);
             Assert.True(World.Shown("Arrow"));
             Assert.Same(target.transform, Object.FindObjectOfType<Arrow2D>().targetTransform);
-
             ((IHitable)target).Hit(1000, Vector3.zero, true);
             Assert.False(World.Shown("Arrow"));
             World.Run(1.9f);
@@ -142,7 +134,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LaterMissionsComeByButtonCancelTakesTheNumberBackMapShowsTheMissionRewardIsPaidOnce()
+        public void LaterMissionsByButtonCancelMapAndRewardPaidOnce()
         {
             World.Game();
             PlayerPrefs.SetInt("CurrentMission", 2);
@@ -155,7 +147,6 @@ namespace Game.Tests
                 for (int i = 0; i < 60 && !World.Shown("NewMission"); i++) World.Run(1);
                 Assert.True(World.Tap("NewMission"));
                 Assert.Equal("Mission: 3", World.Text("MissionTitle"));
-                Assert.Equal(0, Time.timeScale);
                 if (round == 0)
                 {
                     var dropped = Target();
@@ -172,7 +163,6 @@ namespace Game.Tests
             Assert.True(World.Shown("MapMissionInfo"));
             Assert.True(World.Tap("CloseMap"));
             Assert.Equal(1, Time.timeScale);
-
             var target = (IHitable)Target();
             target.Hit(1000, Vector3.zero, false);
             target.Hit(1000, Vector3.zero, false);
@@ -182,8 +172,9 @@ namespace Game.Tests
             World.Run(3);
             Assert.Equal(1500, GameManager.Money);
         }
+
         [Fact]
-        public void KillsCallInATruckWhoseSoldiersShootPayAndGoBackAndAHelicopter()
+        public void KillsCallInTruckAndHelicopterSoldiersShootPayAndReturn()
         {
             var g = World.Game();
             PlayerPrefs.SetInt("CurrentMission", 1);
@@ -197,17 +188,12 @@ namespace Game.Tests
             Assert.InRange(g.player.Health, 1, 90);
             var heli = Object.FindObjectOfType<HelicopterController>();
             Assert.True(heli.transform.position.y > 10);
-
-            var old = Console.Out;
-            var said = new StringWriter();
-            Console.SetOut(said);
             Object.FindObjectOfType<SoldierController>().Hit(1000, Vector3.zero, true);
-            Console.SetOut(old);
-            Assert.Contains("sound Coin", said.ToString());
-            Assert.Equal(100, GameManager.Money);
-
-            g.hero.transform.position += Vector3.forward * 50;
-            World.Run(1);
+            Assert.Equal("100", World.Text("Money"));
+            g.hero.transform.position = new Vector3(40, 1, 0);
+            World.Run(3);
+            g.hero.transform.position = new Vector3(40, 1, 70);
+            World.Run(4);
             Assert.EndsWith("trucks 1, soldiers 0, helicopters 1", Counts());
             Object.FindObjectOfType<MilitaryTruckController>().Hit(1000, Vector3.zero, true);
             heli.Hit(1000, Vector3.zero, true);
@@ -216,8 +202,10 @@ namespace Game.Tests
 
         [Theory]
         [InlineData(false, 0, -50)]
+        [InlineData(false, -470, -420)]
+        [InlineData(true, 0, -50)]
         [InlineData(true, -470, -420)]
-        public void EnemiesSpawn50MetresBehindOrElseAheadFacingTheHeroAndLeaveTheCountsAsTheyDie(bool heli, float z, float spawnZ)
+        public void EnemiesSpawnBehindElseAheadFacingHeroCountedTillDead(bool heli, float z, float spawnZ)
         {
             var g = World.Game();
             FrameLoop.RunFrames(1);

@@ -279,6 +279,7 @@ namespace UnityEngine
         internal override void OnGone() { Physics.colliders.Remove(this); }
     }
 
+    /// <summary>Axis-aligned; its center is local, so it turns with the object (a camera's trigger looks ahead).</summary>
     public class BoxCollider : Collider
     {
         public Vector3 center;
@@ -600,7 +601,8 @@ namespace UnityEngine.AI
             {
                 return;
             }
-            float step = Math.Min(speed * dt, dist - stoppingDistance);
+            // It ends just inside stoppingDistance, so remainingDistance then reads within it despite rounding.
+            float step = Math.Min(speed * dt, dist - stoppingDistance * 0.999f);
             Vector3 dir = to / dist;
             transform.position += dir * step;
             lastVelocity = dir * (step / dt);
