@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine, UnityEngine.AI): axis-aligned box, sphere and
-// upright capsule colliders (their centres turn with the object), Rigidbody moved on each fixed step (gravity, velocity, pushed out of
-// solid colliders), trigger messages, ray, sphere and overlap queries, and the navigation
-// stand-in (NavMesh.SamplePosition on the tops of solid colliders, NavMeshAgent walking straight).
+// upright capsule colliders (their centres turn with the object), Rigidbody moved on each fixed
+// step (gravity, velocity, pushed out of solid colliders), trigger messages, ray, sphere and
+// overlap queries, and the navigation stand-in (NavMesh.SamplePosition on the tops of solid colliders, NavMeshAgent walking straight).
 using System;
 using System.Collections.Generic;
 
@@ -608,7 +608,8 @@ namespace UnityEngine.AI
             {
                 return;
             }
-            float step = Math.Min(speed * dt, dist - stoppingDistance);
+            // It ends just inside stoppingDistance, so remainingDistance then reads within it despite rounding.
+            float step = Math.Min(speed * dt, dist - stoppingDistance * 0.999f);
             Vector3 dir = to / dist;
             transform.position += dir * step;
             lastVelocity = dir * (step / dt);
