@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine, UnityEngine.AI): axis-aligned box, sphere and
 // upright capsule colliders (their centres turn with the object), Rigidbody moved on each fixed
 // step (gravity, velocity, pushed out of solid colliders), trigger messages, ray, sphere and
-// overlap queries, and the navigation stand-in (NavMesh.SamplePosition on the tops of solid colliders, NavMeshAgent walking straight).
+// overlap queries, and the navigation stand-in (NavMesh.SamplePosition on the tops of solid
+// colliders, NavMeshAgent walking straight).
 using System;
 using System.Collections.Generic;
 
