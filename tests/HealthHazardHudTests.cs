@@ -16,7 +16,7 @@ namespace Game.Tests
     {
         static T F<T>(object o, string name)
         {
-            return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+            return (T)World.Field(o, name);
         }
 
         // The Game scene started, the first mission taken: no mission panel pauses it.
@@ -32,12 +32,7 @@ namespace Game.Tests
 
         static string Tap(string name)
         {
-            var old = Console.Out;
-            var sw = new System.IO.StringWriter();
-            Console.SetOut(sw);
-            World.Tap(name);
-            Console.SetOut(old);
-            return sw.ToString();
+            return World.Printed(() => World.Tap(name));
         }
 
         [Fact]

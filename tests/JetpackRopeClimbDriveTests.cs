@@ -15,12 +15,7 @@ namespace Game.Tests;
 
 public class JetpackRopeClimbDriveTests
 {
-    static object F(object o, string n, object v = null)
-    {
-        var f = o.GetType().GetField(n, BindingFlags.Instance | BindingFlags.NonPublic);
-        if (v != null) f.SetValue(o, v);
-        return f.GetValue(o);
-    }
+    static object F(object o, string n, object v = null) => World.Field(o, n, v);
 
     static void Stick(float x, float y, float seconds = 0)
     {

@@ -36,24 +36,9 @@ namespace Game.Tests
             return g;
         }
 
-        static object Field(object o, string name, object set = null)
-        {
-            var t = o.GetType();
-            FieldInfo f;
-            while ((f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)) == null) t = t.BaseType;
-            if (set != null) f.SetValue(o, set);
-            return f.GetValue(o);
-        }
+        static object Field(object o, string name, object set = null) { return World.Field(o, name, set); }
 
-        /// <summary>What the action printed (the speaker's sound lines).</summary>
-        static string Said(Action a)
-        {
-            var old = Console.Out;
-            var sw = new System.IO.StringWriter();
-            Console.SetOut(sw);
-            try { a(); } finally { Console.SetOut(old); }
-            return sw.ToString();
-        }
+        static string Said(Action a) { return World.Printed(a); }
 
         static string TapSays(string name) { return Said(() => Assert.True(World.Tap(name), name)); }
 

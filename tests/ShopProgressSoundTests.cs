@@ -18,7 +18,7 @@ namespace Game.Tests
     {
         static object Get(object o, string field, Type t = null)
         {
-            return (t ?? o.GetType()).GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic).GetValue(o);
+            return World.Field(o ?? t, field);
         }
 
         /// <summary>The Game scene after its first frame.</summary>

@@ -15,12 +15,7 @@ namespace Game.Tests
     {
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        static object F(object o, string name)
-        {
-            var t = o.GetType();
-            while (t.GetField(name, All) == null) t = t.BaseType;
-            return t.GetField(name, All).GetValue(o);
-        }
+        static object F(object o, string name) { return World.Field(o, name); }
 
         static IList L(string name) { return (IList)F(TrafficManager.Instance, name); }
 

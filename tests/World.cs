@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Example;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -58,18 +59,41 @@ namespace Game.Tests
         /// <summary>Runs the frames and returns what they printed (the speaker's `sound` lines and the ads).</summary>
         public static string Run(float seconds)
         {
+            return Printed(() => FrameLoop.RunSeconds(seconds));
+        }
+
+        /// <summary>What the action printed.</summary>
+        public static string Printed(Action action)
+        {
             var old = Console.Out;
             var sw = new StringWriter();
             Console.SetOut(sw);
             try
             {
-                FrameLoop.RunSeconds(seconds);
+                action();
             }
             finally
             {
                 Console.SetOut(old);
             }
             return sw.ToString();
+        }
+
+        /// <summary>A field of the game by name, private ones too, up the class chain (a static one when o is a type); set first when a value is given.</summary>
+        public static object Field(object o, string name, object set = null)
+        {
+            var type = o as Type ?? o.GetType();
+            var target = o is Type ? null : o;
+            FieldInfo f;
+            while ((f = type.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)) == null)
+            {
+                type = type.BaseType;
+            }
+            if (set != null)
+            {
+                f.SetValue(target, set);
+            }
+            return f.GetValue(target);
         }
     }
 }
