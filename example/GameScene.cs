@@ -148,7 +148,7 @@ namespace Example
             humanPrefab.AddComponent<CapsuleCollider>().With("radius", 0.3f).With("height", 1.8f);
             humanPrefab.AddComponent<NavMeshAgent>().speed = 1.5f;
             BotClips(humanPrefab);
-            humanPrefab.AddComponent<HumanController>().With("healthMax", 50).With("centerHeight", 0f);
+            humanPrefab.AddComponent<HumanController>().With("healthMax", 10).With("centerHeight", 0f);
 
             soldierPrefab = Prefab("Soldier").Layer("Human", "Soldier");
             Body(soldierPrefab, true);

@@ -36,7 +36,7 @@ public class JetpackRopeClimbDriveTests
     static float Fuel => GameObject.Find("FuelFill").GetComponent<Image>().fillAmount * 20;
     static ButtonCooldown RopeCooldown => World.Button("Rope").GetComponent<ButtonCooldown>();
     static T Traffic<T>(string list) => (T)F(TrafficManager.Instance, list);
-    static int ThrownDrivers => Object.FindObjectsOfType<HumanController>().Count(h => !Traffic<List<HumanController>>("humans").Contains(h));
+    static int ThrownDrivers => Object.FindObjectsOfType<HumanController>().Count(h => h.IsDead && !Traffic<List<HumanController>>("humans").Contains(h));
 
     static void BuyTank() { GameManager.Money = 500; ShopManager.Instance.ButtonBuyItem(7); }
 

@@ -97,15 +97,16 @@ namespace Game.Tests
         {
             var g = Play();
             var ped = Pedestrian(g, 1);
+            int before = Health(ped);
             Assert.Matches("sound Kick[12]", TapSays("Attack"));
             World.Run(0.4f);
-            Assert.Equal(25, Health(ped));
+            Assert.Equal(before - 25, Health(ped));
             Assert.True(ped.GetComponent<Rigidbody>().velocity.z > 1);
             Assert.Equal(100, g.player.Health);
             Assert.Empty(Said(g.player.ButtonAttack));
             Assert.False(World.Tap("Attack"));
             World.Run(2.7f);
-            Assert.Equal(25, Health(ped));
+            Assert.Equal(before - 25, Health(ped));
             Assert.Contains("sound Kick", TapSays("Attack"));
         }
 
@@ -115,13 +116,14 @@ namespace Game.Tests
             var g = Play(0);
             Assert.Equal("0 / 10", World.Text("AmmoText"));
             var ped = Pedestrian(g, 3);
+            int before = Health(ped);
             World.Run(0.1f);
             Assert.Contains("sound Missfire", TapSays("Attack"));
             Assert.Equal("10 / 0", World.Text("AmmoText"));
             World.Run(1);
             Assert.Contains("sound PistolShot", TapSays("Attack"));
             Assert.Equal("9 / 0", World.Text("AmmoText"));
-            Assert.Equal(30, Health(ped));
+            Assert.Equal(before - 20, Health(ped));
         }
 
         [Fact]
