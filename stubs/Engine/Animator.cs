@@ -29,14 +29,6 @@ namespace UnityEngine
         }
     }
 
-    public struct AnimatorStateInfo
-    {
-        internal string clipTrigger;
-        public float normalizedTime;
-        /// <summary>A playing clip is named after its trigger.</summary>
-        public bool IsName(string name) { return clipTrigger == name; }
-    }
-
     public class Animator : Behaviour
     {
         [SerializeField] List<AnimatorClip> clips = new List<AnimatorClip>();
@@ -63,7 +55,6 @@ namespace UnityEngine
             }
         }
 
-        public void ResetTrigger(string name) { triggers.Remove(name); }
         public void SetBool(string name, bool value) { parameters[name] = value; }
         public void SetFloat(string name, float value) { parameters[name] = value; }
         public void SetInteger(string name, int value) { parameters[name] = value; }
@@ -75,15 +66,6 @@ namespace UnityEngine
         {
             object v;
             return parameters.TryGetValue(name, out v) && v is T ? (T)v : default(T);
-        }
-
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-        {
-            return new AnimatorStateInfo
-            {
-                clipTrigger = current != null ? current.trigger : null,
-                normalizedTime = current != null && current.length > 0 ? clipTime / current.length : 0
-            };
         }
 
         /// <summary>

@@ -164,8 +164,6 @@ namespace UnityEngine
             Save();
         }
 
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-
         public static void Save()
         {
             string path = FilePath;

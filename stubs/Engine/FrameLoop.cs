@@ -11,8 +11,6 @@ namespace UnityEngine
         public static float deltaTime { get { return FrameLoop.deltaTime; } }
         public static float fixedDeltaTime = 0.02f;
         public static float timeScale = 1;
-        public static float unscaledTime { get { return (float)FrameLoop.realTime; } }
-        public static int frameCount { get { return FrameLoop.frameCount; } }
     }
 
     public static class Application
@@ -34,7 +32,6 @@ namespace UnityEngine
 
         internal static double time, frameTime, fixedTime, realTime;
         internal static float deltaTime;
-        internal static int frameCount;
         internal static int phase;
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<Behaviour> pendingStarts = new List<Behaviour>();
@@ -61,7 +58,6 @@ namespace UnityEngine
         {
             BeforeFrame?.Invoke();
             float dt = FrameSeconds * Time.timeScale;
-            frameCount++;
             realTime += FrameSeconds;
             frameTime += dt;
             RunStarts();
@@ -118,7 +114,6 @@ namespace UnityEngine
             destroys.Clear();
             time = frameTime = fixedTime = realTime = 0;
             deltaTime = 0;
-            frameCount = 0;
             Time.timeScale = 1;
             Input.Clear();
             PlayerPrefs.Forget();

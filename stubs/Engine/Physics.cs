@@ -319,13 +319,11 @@ namespace UnityEngine
         public Vector3 velocity;
         public bool isKinematic;
         public bool useGravity = true;
-        public float mass = 1;
 
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
         public void MovePosition(Vector3 p) { transform.position = p; }
-        public void AddForce(Vector3 force) { velocity += force / mass * Time.fixedDeltaTime; }
 
         internal override void OnWake() { Physics.bodies.Add(this); }
         internal override void OnGone() { Physics.bodies.Remove(this); }
@@ -530,8 +528,6 @@ namespace UnityEngine.AI
 
     public static class NavMesh
     {
-        public const int AllAreas = -1;
-
         /// <summary>The top of the solid collider under the point, within maxDistance.</summary>
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {

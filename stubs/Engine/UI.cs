@@ -14,7 +14,6 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
 
         public static Touch[] touches { get { return (Touch[])current.Clone(); } }
-        public static int touchCount { get { return current.Length; } }
         public static bool GetButton(string buttonName) { return buttons.Contains(buttonName); }
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
 
@@ -118,7 +117,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1 : 0; } }
     }
 }
 
@@ -142,8 +140,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
 
         /// <summary>Scene wiring: calls target.methodName(argument) on each Invoke, copied along by Instantiate.</summary>
         public void AddPersistentListener(Object target, string methodName, object argument = null)
