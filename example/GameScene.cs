@@ -206,7 +206,7 @@ namespace Example
         void MakeHero(Effects e)
         {
             hero = Obj("Hero", null, new Vector3(0, 1, 0)).Layer("Player", "Player");
-            var rigid = Body(hero);
+            Body(hero);
             heroAnimator = hero.AddComponent<Animator>();
             heroAnimator.AddClip("Attack", 0.6f, "ArmedState", 0).AddEvent(0.3f, "OnAnimationKick").AddEvent(0.6f, "OnAnimationEnd");
             heroAnimator.AddClip("Attack", 0.2f, "ArmedState", 1).AddEvent(0.2f, "OnAnimationEnd");
@@ -267,7 +267,6 @@ namespace Example
                 .With("weapons", weapons).With("shootLayerMask", SolidMask & ~Mask("Player"))
                 .With("kickIcon", new Sprite("Kick")).With("capsuleCollider", capsule);
             radar.AddComponent<RadarCamera>().With("playerController", player);
-            rigid.velocity = Vector3.zero;
         }
 
         class Hud
