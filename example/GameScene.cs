@@ -254,6 +254,7 @@ namespace Example
             carCamera = Obj("CarCamera", hero.transform, new Vector3(0, 1, -4)).AddComponent<Camera>().gameObject.AddComponent<RCCCarCamera>();
             deathCamera = Hidden("DeathCamera").AddComponent<DeathCameraController>();
             deathCamera.gameObject.AddComponent<Camera>();
+            deathCamera.tag = "MainCamera";
 
             player = hero.AddComponent<PlayerController>()
                 .With("cameraTransform", cameraTransform).With("wallCameraTransform", wallCamera)

@@ -40,6 +40,7 @@ namespace Game.Tests
         {
             var g = Start();
             PlayerPrefs.SetInt("Money", 40);
+            g.player.ButtonCurrentWeapon(0);
             Action blast = () => Explosion.Explode(g.explosionPrefab, g.hero.transform.position + Vector3.forward * 4, 8, 100, 15, ~LayerMask.GetMask("Triggers", "Ignore Raycast"));
             blast();
             World.Run(0.05f);
@@ -64,12 +65,14 @@ namespace Game.Tests
             Assert.Equal("0", World.Text("Money"));
             var cam = F<DeathCameraController>(g.player, "deathCamera").transform;
             Assert.True(cam.gameObject.activeSelf && Vector3.Angle(cam.forward, g.hero.transform.position - cam.position) < 1);
+            Assert.Contains("sound", Tap("Attack"));
             lose += World.Run(2.85f);
             Assert.False(World.Shown("LosePanel"));
             lose += World.Run(0.2f);
             Assert.True(World.Shown("LosePanel"));
             Assert.Equal(0, Time.timeScale);
             Assert.Contains("ad win", lose);
+            Assert.Contains("sound", Tap("Attack"));
 
             World.Tap("Restart");
             World.Run(0.1f);
