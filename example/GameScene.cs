@@ -251,7 +251,7 @@ namespace Example
             radarCamera = radar.AddComponent<Camera>();
             Obj("MapPoint", hero.transform).AddComponent<MapPoint>().With("staticX", 90f);
 
-            carCamera = Obj("CarCamera", hero.transform, new Vector3(0, 1, -4)).AddComponent<Camera>().gameObject.AddComponent<RCCCarCamera>();
+            carCamera = Obj("CarCamera").AddComponent<Camera>().gameObject.AddComponent<RCCCarCamera>();
             deathCamera = Hidden("DeathCamera").AddComponent<DeathCameraController>();
             deathCamera.gameObject.AddComponent<Camera>();
             deathCamera.tag = "MainCamera";

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public static class Explosion
@@ -12,6 +13,7 @@ public static class Explosion
         Collider[] colliders = Physics.OverlapSphere(position, radius, (int)layerMask);
 
         var squaredRadius = radius * radius;
+        var hitables = new HashSet<IHitable>();
        
         foreach (var collider in colliders)
         {
@@ -19,7 +21,8 @@ public static class Explosion
             // collider.
             IHitable hitable = collider.attachedRigidbody != null ? collider.attachedRigidbody.GetComponent<IHitable>() : collider.GetComponent<IHitable>();
 
-            if (hitable != null)
+            // A body with several colliders in the sphere is hit once.
+            if (hitable != null && hitables.Add(hitable))
             {
                 Vector3 direction = (hitable as MonoBehaviour).transform.position - position;
 

@@ -207,6 +207,8 @@ public class JetpackRopeClimbDriveTests
         var g = Game(); var p = g.player;
         var car = g.parkedCar.transform;
         var cam = ((RCCCarCamera)F(p, "rccCamera")).transform;
+        var rig = Camera.main.transform.parent;
+        Assert.Equal(new Vector3(0, 1, -4), rig.localPosition);
         Stick(1, 0, 1.5f);
         Stick(0, 0);
         Assert.True(World.Tap("UseCar"));
@@ -221,7 +223,29 @@ public class JetpackRopeClimbDriveTests
         var exit = g.parkedCar.GetComponent<CarController>().ExitPointTransform.position;
         Assert.True(World.Tap("ExitCar"));
         Assert.True(p.CurrentState == State.Walking && exit == Pos && car.forward == p.transform.forward);
-        Assert.Equal(cam.rotation, Camera.main.transform.parent.rotation);
+        Assert.Equal(cam.rotation, rig.rotation);
+        var behind = rig.localPosition;
+        BuyTank();
+        Stick(0, 1, 1);
+        Assert.True(World.Tap("Fly"));
+        World.Run(0.5f);
+        Assert.True(World.Tap("Fly"));
+        Assert.Equal(behind, rig.localPosition);
+    }
+
+    [Fact]
+    public void ASecondCarsTriggerTakesOverAndTheFirstCarsWreckLeavesIt()
+    {
+        var g = Game();
+        var first = g.parkedCar.GetComponent<CarController>();
+        Stick(1, 0, 1.5f);
+        Stick(0, 0);
+        var second = Object.Instantiate(g.carPrefab, Pos + new Vector3(0, 0, 2.5f), Quaternion.Euler(0, 90, 0)).GetComponent<CarController>();
+        World.Run(0.1f);
+        first.Hit(1000, Vector3.zero, true);
+        World.Run(0.1f);
+        Assert.Same(second, F(g.player, "carInTarget"));
+        Assert.True(World.Tap("UseCar"));
     }
 
     [Theory]

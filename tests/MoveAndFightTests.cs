@@ -225,6 +225,15 @@ namespace Game.Tests
             Assert.Equal(push, ped.GetComponent<Rigidbody>().velocity.x, 3);
         }
 
+        [Fact]
+        public void ExplosionHitsACarOnceThroughItsBodyAndItsUseTrigger()
+        {
+            var g = Play();
+            var car = UnityEngine.Object.Instantiate(g.carPrefab, new Vector3(14, 1, -12), Quaternion.identity).GetComponent<CarController>();
+            Explosion.Explode(g.explosionPrefab, new Vector3(10, 1, -12), 8, 100, 15, ~0);
+            Assert.Equal(25, Health(car));
+        }
+
         [Theory]
         [InlineData(20, -10, 10, 10)]
         [InlineData(355, -10, 10, 355)]

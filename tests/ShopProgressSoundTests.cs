@@ -196,6 +196,15 @@ namespace Game.Tests
             Assert.Equal(8, Sounds(Out(nine), "Coin"));
         }
 
+        [Fact]
+        public void AManagerPlacedInTheSceneIsSetUpOnItsFirstCall()
+        {
+            World.Reset();
+            var placed = new GameObject("Speaker").AddComponent<AudioManager>();
+            Assert.Equal(1, Sounds(Out(() => AudioManager.PlaySound("Coin")), "Coin"));
+            Assert.Same(placed, Get(null, "instance", typeof(AudioManager)));
+        }
+
         [Theory]
         [InlineData(0f, 0.5f)]
         [InlineData(2f, 2f)]

@@ -156,8 +156,11 @@ namespace Game.Tests
             Assert.True(World.Tap("Map"));
             Assert.Equal(0, Time.timeScale);
             Assert.True(World.Shown("MapMissionInfo"));
+            var missionCamera = (GameObject)F(MissionManager.Instance, "missionCamera");
+            Assert.True(missionCamera.activeSelf);
             Assert.True(World.Tap("CloseMap"));
             Assert.Equal(1, Time.timeScale);
+            Assert.False(missionCamera.activeSelf);
             var target = (IHitable)Target();
             target.Hit(1000, Vector3.zero, false);
             target.Hit(1000, Vector3.zero, false);

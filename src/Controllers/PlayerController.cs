@@ -177,20 +177,24 @@ namespace Controllers
 
 
         /// <summary>
-        /// Runs on every switch back to walking, including the first one from Start. The walk
-        /// camera rig takes the car camera's last pose so the view carries on from where the
-        /// driving camera left off.
+        /// Runs on every switch back to walking, including the first one from Start. Coming out
+        /// of the car, the walk camera rig takes the car camera's last pose so the view carries on
+        /// from where the driving camera left off; otherwise the rig stays with the hero.
         /// </summary>
         private void WalkingStateBegin()
         {
+            var fromCar = rccCamera.gameObject.activeSelf && rccCamera.playerCar != null;
             rccCamera.gameObject.SetActive(false);
             rccCamera.tag = "Untagged";
             wallCameraTransform.gameObject.SetActive(false);
             wallCameraTransform.tag = "Untagged";
             cameraTransform.parent.gameObject.SetActive(true);
-            cameraTransform.parent.position =
-                rccCamera.transform.position;
-            cameraTransform.parent.rotation = rccCamera.transform.rotation;
+            if (fromCar)
+            {
+                cameraTransform.parent.position =
+                    rccCamera.transform.position;
+                cameraTransform.parent.rotation = rccCamera.transform.rotation;
+            }
             cameraTransform.tag = "MainCamera";
             jetpackGameObject.SetActive(false);
             animator.SetBool("Flying", false);
@@ -906,8 +910,8 @@ namespace Controllers
         public void ButtonStopClimbing()
         {
             animator.SetBool("Climbing", false);
-            rigid.velocity = -transform.forward * jumpForce * 0.5f;
             state.CurrentState = State.Walking;
+            rigid.velocity = -transform.forward * jumpForce * 0.5f;
         }
 
         public void ButtonJumpOutClimbing()
@@ -1274,8 +1278,8 @@ namespace Controllers
 
         /// <summary>
         /// Car targets are picked only while walking, so cars touched while driving never replace
-        /// the car being driven. Each listener added here is removed in OnTriggerExit or cleared on
-        /// destruction.
+        /// the car being driven. Each listener added here is removed in OnTriggerExit, when another
+        /// car takes its place, or cleared on destruction.
         /// </summary>
         public void OnTriggerEnter(Collider other)
         {
@@ -1284,6 +1288,10 @@ namespace Controllers
             {
                 if (!car.IsDead && !car.isMissionTarget)
                 {
+                    if (carInTarget != null)
+                    {
+                        carInTarget.RemoveListenerDestroyed(OnCarDestroyed);
+                    }
                     carInTarget = car;
                     UiManager.Instance.UseCarButton(true);
                     car.AddListenerDestroyed(OnCarDestroyed);

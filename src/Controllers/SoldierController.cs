@@ -122,6 +122,7 @@ namespace Controllers
 					// listeners drop them from their lists.
 					if (vehicleSqrDistance > destroyRange*destroyRange) {
 						Destroy (gameObject);
+						enabled = false;
 						InvokeDestroyedEvent ();
 					}
 				}

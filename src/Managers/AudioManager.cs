@@ -26,14 +26,14 @@ namespace Managers
             {
                 if (instance == null)
                 {
-                    // A manager placed in the scene is used as found; Init runs only for one
+                    // A manager placed in the scene is used as found; Init runs for it as for one
                     // created here.
                     instance = FindObjectOfType<AudioManager>();
                     if (instance == null)
                     {
                         instance = new GameObject("AudioManager").AddComponent<AudioManager>();
-                        instance.Init();
                     }
+                    instance.Init();
                 }
 
                 return instance;

@@ -197,6 +197,7 @@ namespace Managers
         public void ButtonCloseMap()
         {
             UiManager.Instance.ShowMapPanel(false, false);
+            missionCamera.SetActive(false);
             GameManager.Instance.SetPause(false);
         }
 

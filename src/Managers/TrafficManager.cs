@@ -21,7 +21,7 @@ namespace Managers
         [SerializeField] private int maxParkedCars = 20;
         [SerializeField] private int maxHumans = 20;
 
-        [SerializeField] private float spawnDistanceMin = 200f;
+        [SerializeField] private float spawnDistanceMin = 100f;
         [SerializeField] private float spawnDistanceMax = 200f;
 
         [SerializeField] private float spawnHumanDistanceMin = 100f;

@@ -317,7 +317,7 @@ namespace Managers {
 		/// points at it.
 		/// </summary>
 		public void ShowArrow(bool show, Transform target) {
-			arrow.GetComponentInChildren<Arrow2D>().targetTransform = target;
+			arrow.GetComponentInChildren<Arrow2D>(true).targetTransform = target;
 			arrow.SetActive(show);
 		}
 	}

@@ -31,6 +31,7 @@ namespace Weapons {
 			rocket.transform.SetParent(null);
 			rocket.transform.rotation = Quaternion.LookRotation(hitPoint - rocketSpawnpoint.position);
 			rocket.Launch();
+			rocket = null;
 
 			AudioManager.PlaySound(fireClipName);
 
@@ -40,8 +41,8 @@ namespace Weapons {
 		public override void Reload(bool add = false) {
 			base.Reload(add);
             // A reload that leaves zero ammo loaded spawns no rocket, so a Fire call then fails in
-            // the base class before it reaches the rocket.
-            if (loadedAmmo > 0) {
+            // the base class before it reaches the rocket. A rocket still loaded stays in place.
+            if (loadedAmmo > 0 && rocket == null) {
 				SpawnRocket();
 			}
 		}
