@@ -28,10 +28,10 @@ public static class Explosion
 
                 // Falls off with squared distance: at half radius, 1 - 0.25 = 0.75 of full damage
                 // and impulse.
-                var distanceRation = 1 - direction.sqrMagnitude / squaredRadius;
+                var distanceRatio = 1 - direction.sqrMagnitude / squaredRadius;
 
                 // Explosion damage always counts as player damage and so gives rewards.
-                hitable.Hit((int)(maxDamage * distanceRation), direction.normalized * distanceRation * maxImpulse, true);
+                hitable.Hit((int)(maxDamage * distanceRatio), direction.normalized * distanceRatio * maxImpulse, true);
             }
         }
     }

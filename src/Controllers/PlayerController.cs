@@ -681,7 +681,7 @@ namespace Controllers
 
             // Shows a countdown from 3 s after the last hit until regeneration starts. The value
             // is the number of seconds left.
-            UiManager.Instance.UpdateRegentTime(
+            UiManager.Instance.UpdateRegenTime(
                 lastDamageTime + 3 < Time.time && lastDamageTime + regenHpDelay > Time.time && health < healthMax,
                 -(Time.time - (lastDamageTime + regenHpDelay)));
             // Regeneration starts regenHpDelay seconds after the last hit. It then restores

@@ -83,11 +83,11 @@ namespace Managers
                 return;
             }
 
-            var instance = GameObject.Instantiate(helicopterPrefab, hit.position, Quaternion.LookRotation(Vector3.ProjectOnPlane(playerTransform.position - hit.position, Vector3.up))).GetComponent<HelicopterController>();
+            var helicopter = GameObject.Instantiate(helicopterPrefab, hit.position, Quaternion.LookRotation(Vector3.ProjectOnPlane(playerTransform.position - hit.position, Vector3.up))).GetComponent<HelicopterController>();
             // The listener removes the helicopter from the list on destruction, which keeps
             // HelicoptersCount right.
-            instance.AddListenerDestroyed(OnHelicopterDestroyed);
-            helicopters.Add(instance);
+            helicopter.AddListenerDestroyed(OnHelicopterDestroyed);
+            helicopters.Add(helicopter);
         }
 
         public void SpawnMilitaryTruck()
@@ -114,9 +114,9 @@ namespace Managers
                 return;
             }
 
-            var instance = GameObject.Instantiate(truckPrefab, hit.position, Quaternion.LookRotation(Vector3.ProjectOnPlane(playerTransform.position - hit.position, Vector3.up))).GetComponent<MilitaryTruckController>();
-            instance.AddListenerDestroyed(OnTruckDestroyed);
-            trucks.Add(instance);
+            var truck = GameObject.Instantiate(truckPrefab, hit.position, Quaternion.LookRotation(Vector3.ProjectOnPlane(playerTransform.position - hit.position, Vector3.up))).GetComponent<MilitaryTruckController>();
+            truck.AddListenerDestroyed(OnTruckDestroyed);
+            trucks.Add(truck);
         }
 
         private void OnHelicopterDestroyed(ITargetable helicopter)

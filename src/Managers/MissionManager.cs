@@ -42,10 +42,10 @@ namespace Managers
         
         private void Start()
         {
-            StartCoroutine(WaitingCoroutune());
+            StartCoroutine(WaitingCoroutine());
         }
 
-        private IEnumerator WaitingCoroutune()
+        private IEnumerator WaitingCoroutine()
         {
             while (true)
             {
@@ -70,9 +70,9 @@ namespace Managers
         public void GenerateMission()
         {
             var index = MissionNumber >= 1 ? Random.Range(0, targetPrefabs.Length) : targetPrefabs.Length - 1;
-            var prefab = Instantiate(targetPrefabs[index]);
+            var targetObject = Instantiate(targetPrefabs[index]);
 
-            var car = prefab.GetComponent<Controllers.CarController>();
+            var car = targetObject.GetComponent<Controllers.CarController>();
             
             if (car != null && Random.Range(0f, 1f) < 0.5f)
             {
@@ -86,7 +86,7 @@ namespace Managers
             }
             else
             {
-                var agent = prefab.GetComponent<UnityEngine.AI.NavMeshAgent>();
+                var agent = targetObject.GetComponent<UnityEngine.AI.NavMeshAgent>();
                 Transform t = missionPoints[Random.Range(0, missionPoints.Length)];
 
                 if (agent != null)
@@ -95,26 +95,26 @@ namespace Managers
                 }
                 else
                 {
-                    prefab.transform.position = t.position + Vector3.up;
+                    targetObject.transform.position = t.position + Vector3.up;
                 }
 
-                prefab.transform.rotation = Quaternion.Euler(0f, Random.Range(0f, 360f), 0f);
+                targetObject.transform.rotation = Quaternion.Euler(0f, Random.Range(0f, 360f), 0f);
             }
 
-            prefab.transform.SetParent(transform);
-            var bot = prefab.GetComponent<Bot>();
+            targetObject.transform.SetParent(transform);
+            var bot = targetObject.GetComponent<Bot>();
             bot.isMissionTarget = true;
 
             currentMission = new Mission();
-            currentMission.target = prefab.GetComponent<ITargetable>();
+            currentMission.target = targetObject.GetComponent<ITargetable>();
             MissionNumber += 1;
             
             UiManager.Instance.ShowNewMissionButton(false);
             UiManager.Instance.ShowMissionPanel(true);
 
             missionCamera.SetActive(true);
-            missionCamera.transform.position = prefab.transform.position + prefab.transform.forward * 4f + Vector3.up * 2f + Vector3.right * 2f;
-            missionCamera.transform.LookAt(prefab.transform);
+            missionCamera.transform.position = targetObject.transform.position + targetObject.transform.forward * 4f + Vector3.up * 2f + Vector3.right * 2f;
+            missionCamera.transform.LookAt(targetObject.transform);
             
             GameManager.Instance.SetPause(true);
         }
@@ -130,7 +130,7 @@ namespace Managers
             missionCamera.SetActive(false);
 
             StopAllCoroutines();
-            StartCoroutine(WaitingCoroutune());
+            StartCoroutine(WaitingCoroutine());
 
             GameManager.Instance.SetPause(false);
         }
@@ -173,7 +173,7 @@ namespace Managers
 
             currentMission = null;
 
-            StartCoroutine(WaitingCoroutune());
+            StartCoroutine(WaitingCoroutine());
 
             GameManager.Instance.OnMissionDone();
         }

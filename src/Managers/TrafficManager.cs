@@ -242,10 +242,10 @@ namespace Managers
                 {
                     // Any car or human within 30 units blocks this waypoint, and the search moves
                     // on to the next farther one.
-                    var a = Physics.OverlapSphere(waypoints[i].transform.position, 30f,
+                    var colliders = Physics.OverlapSphere(waypoints[i].transform.position, 30f,
                         LayerMask.GetMask("Car", "Human"));
 
-                    if (a.Length > 0)
+                    if (colliders.Length > 0)
                     {
                         continue;
                     }
@@ -291,10 +291,10 @@ namespace Managers
                 {
                     // Parked places are not tracked in a recent list. This smaller 15 unit overlap
                     // check alone keeps cars from stacking on one place.
-                    var a = Physics.OverlapSphere(parkPlaces[i].transform.position, 15f,
+                    var colliders = Physics.OverlapSphere(parkPlaces[i].transform.position, 15f,
                         LayerMask.GetMask("Car", "Human"));
 
-                    if (a.Length > 0)
+                    if (colliders.Length > 0)
                     {
                         continue;
                     }
@@ -335,10 +335,10 @@ namespace Managers
                 if (dist > spawnHumanDistanceMin * spawnHumanDistanceMin)
                 {
                     // Humans use a 10 unit clearance, the smallest of the three spawn checks.
-                    var a = Physics.OverlapSphere(humanWaypoints[i].transform.position, 10f,
+                    var colliders = Physics.OverlapSphere(humanWaypoints[i].transform.position, 10f,
                         LayerMask.GetMask("Car", "Human"));
 
-                    if (a.Length > 0)
+                    if (colliders.Length > 0)
                     {
                         continue;
                     }

@@ -198,7 +198,7 @@ namespace Managers {
 			fuelTanksText.text = playerController.JetpackTanks.ToString();
 		}
 
-		public void UpdateRegentTime(bool show, float time) {
+		public void UpdateRegenTime(bool show, float time) {
 			regenTimeText.gameObject.SetActive(show);
 			// Formats to one decimal place, so 2.46 shows as "2.5s".
 			regenTimeText.text = time.ToString("0.0") + "s";
