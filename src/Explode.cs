@@ -12,6 +12,6 @@ public class Explode : MonoBehaviour
     private void Start()
     {
         Destroy(gameObject, destroyDelay);
-        Managers.AudioManager.PlaySound(soundName, transform.gameObject, 0, 1, 20, soundRange);
+        Managers.AudioManager.PlaySound(soundName, gameObject, 0, 1, 20, soundRange);
     }
 }

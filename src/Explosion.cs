@@ -10,7 +10,7 @@ public static class Explosion
     {
         Object.Instantiate(explodePrefab, position, Quaternion.identity);
 
-        Collider[] colliders = Physics.OverlapSphere(position, radius, (int)layerMask);
+        Collider[] colliders = Physics.OverlapSphere(position, radius, layerMask);
 
         var squaredRadius = radius * radius;
         var hitables = new HashSet<IHitable>();

@@ -390,9 +390,8 @@ namespace Controllers
         private void FlyingStateFixedUpdate()
         {
             rigid.velocity = transform.forward * jetpackSpeed + transform.up * vertAxis * 0.5f * jetpackSpeed;
-            var pos = transform.position;
             // Hard ceiling at height 100.
-            if (pos.y > 100)
+            if (transform.position.y > 100)
             {
                 transform.position = new Vector3(transform.position.x, 100, transform.position.z);
             }
@@ -814,7 +813,7 @@ namespace Controllers
                     else
                     {
                         // A miss still fires, aimed at the point at full weapon range.
-                        needReload = !w.Fire(ray.GetPoint(weapons[currentWeapon].Range), false, normal);
+                        needReload = !w.Fire(ray.GetPoint(w.Range), false, normal);
                     }
                 }
             }
@@ -1147,7 +1146,6 @@ namespace Controllers
             // ITargetable values are expected to be MonoBehaviours here, because the code reads
             // their GameObject.
             var go = (hitTarget as MonoBehaviour).gameObject;
-            var rb = (hitTarget as MonoBehaviour).GetComponent<Rigidbody>();
             if (go.CompareTag("Vehicle"))
             {
                 StartCoroutine(RopedVehicleCoroutine(go, false));

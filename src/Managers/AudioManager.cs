@@ -179,7 +179,7 @@ namespace Managers
                 AudioSource source = go != null ? go.AddComponent<AudioSource>() : new GameObject("TempAudioSource").AddComponent<AudioSource>();
                 source.volume = volume;
                 source.spatialBlend = go != null ? 1 : 0;
-                source.loop = duration == 0 ? false : true;
+                source.loop = duration != 0;
                 source.clip = audioClips[fileName];
                 source.minDistance = minDistance;
                 source.maxDistance = maxDistance;
